@@ -15,3 +15,11 @@ public class MonitorRect
     public int Right { get; set; }
     public int Bottom { get; set; }
 }
+
+class WindowSnapshot
+{
+    public string ProcessName { get; set; } = "";
+    public string ClassName { get; set; } = "";
+    public string Title { get; set; } = "";
+    public Win32Api.WINDOWPLACEMENT Placement { get; set; }
+}
