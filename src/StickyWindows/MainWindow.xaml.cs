@@ -161,7 +161,7 @@ public partial class MainWindow : Window
     private void ResetSave_Click(object sender, RoutedEventArgs e)
     {
         Settings.Current.HotkeySaveModifiers = Win32Api.MOD_CONTROL | Win32Api.MOD_ALT;
-        Settings.Current.HotkeySaveVk = 0x53;
+        Settings.Current.HotkeySaveVk = HotkeyManager.VK_S;
         txtHotkeySave.Text = ModifiersVkToString(Settings.Current.HotkeySaveModifiers, Settings.Current.HotkeySaveVk);
         Settings.Save();
         RegisterHotkeys();
@@ -170,7 +170,7 @@ public partial class MainWindow : Window
     private void ResetRestore_Click(object sender, RoutedEventArgs e)
     {
         Settings.Current.HotkeyRestoreModifiers = Win32Api.MOD_CONTROL | Win32Api.MOD_ALT;
-        Settings.Current.HotkeyRestoreVk = 0x52;
+        Settings.Current.HotkeyRestoreVk = HotkeyManager.VK_R;
         txtHotkeyRestore.Text = ModifiersVkToString(Settings.Current.HotkeyRestoreModifiers, Settings.Current.HotkeyRestoreVk);
         Settings.Save();
         RegisterHotkeys();
